@@ -16,11 +16,11 @@ namespace FunMuMech
       {
       }
 
-      public static Shape NewEllipsoid(FunMuMech.Ellipsoid.jd item) => new Ellipsoid(item);
+      public static Shape NewEllipsoid(FunMuMech.Ellipsoid.Inclusion item) => new Ellipsoid(item);
 
       public bool IsEllipsoid => this is Ellipsoid;
 
-      public static Shape NewSphere(FunMuMech.Sphere.iq item) => new Sphere(item);
+      public static Shape NewSphere(FunMuMech.Sphere.Inclusion item) => new Sphere(item);
 
       public bool IsSphere => this is Sphere;
 
@@ -69,27 +69,27 @@ namespace FunMuMech
       [Serializable]
       public class Ellipsoid : Shape
       {
-        internal readonly FunMuMech.Ellipsoid.jd item;
+        internal readonly FunMuMech.Ellipsoid.Inclusion item;
 
-        internal Ellipsoid(FunMuMech.Ellipsoid.jd item)
+        internal Ellipsoid(FunMuMech.Ellipsoid.Inclusion item)
         {
           this.item = item;
         }
 
-        public FunMuMech.Ellipsoid.jd Item => item;
+        public FunMuMech.Ellipsoid.Inclusion Item => item;
       }
 
       [Serializable]
       public class Sphere : Shape
       {
-        internal readonly FunMuMech.Sphere.iq item;
+        internal readonly FunMuMech.Sphere.Inclusion item;
 
-        internal Sphere(FunMuMech.Sphere.iq item)
+        internal Sphere(FunMuMech.Sphere.Inclusion item)
         {
           this.item = item;
         }
 
-        public FunMuMech.Sphere.iq Item => item;
+        public FunMuMech.Sphere.Inclusion Item => item;
       }
     }
 

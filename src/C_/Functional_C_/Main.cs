@@ -12,8 +12,8 @@ namespace FunMuMech
         {
             double nu = 0.25;
             FSharpList<double> axes = Values(1.2, 1.0, 0.8);
-            var ellipsoid = new Ellipsoid.EllipsoidalInclusion(axes, nu);
-            var sphere = new Sphere.SphericalInclusion(1.0, nu);
+            var ellipsoid = new Ellipsoid.Inclusion(axes, nu);
+            var sphere = new Sphere.Inclusion(1.0, nu);
 
             FSharpList<int> indexRange = IndexRange();
             var singles = ListModule.Map(Fun<int, FSharpList<int>>(i => Indices(i)), indexRange);
@@ -61,7 +61,7 @@ namespace FunMuMech
             var a = Fun<int, double>(i => axes[i]);
             FSharpList<double> position = Values(1.1, 0.4, 0.2);
             var xi = Fun<int, double>(i => position[i]);
-            var ellipsoid = new Ellipsoid.EllipsoidalInclusion(axes, nu);
+            var ellipsoid = new Ellipsoid.Inclusion(axes, nu);
             var inclusion = new Analytical.Inclusion(nu, a, xi);
             CompareD(inclusion, ellipsoid.getD, position);
             PrintLine("Function testD_ellipsoid completed.");
@@ -76,7 +76,7 @@ namespace FunMuMech
             var a = Fun<int, double>(i => axes[i]);
             FSharpList<double> position = Values(1.5, 0.0, 0.0);
             var xi = Fun<int, double>(i => position[i]);
-            var sphere = new Sphere.SphericalInclusion(axes[0], nu);
+            var sphere = new Sphere.Inclusion(axes[0], nu);
             var inclusion = new Analytical.Inclusion(nu, a, xi);
             CompareD(inclusion, sphere.getD, position);
             PrintLine("Function testD_sphere completed.");
@@ -128,7 +128,7 @@ namespace FunMuMech
             var a = Fun<int, double>(i => axes[i]);
             var xi = Fun<int, double>(i => position[i]);
             var loading = Fun<int, FSharpFunc<int, double>>(i => Fun<int, double>(j => i == 0 && j == 0 ? 1.0 : 0.0));
-            var problem = new Inhomogeneity.InhomogeneousInclusion(axes, center, matrix, inhomogeneity, loading);
+            var problem = new Inhomogeneity.FirstTypeInhomogeneity(axes, center, matrix, inhomogeneity, loading);
 
             PrintLine("Eps_tau =");
             PrintLine("%A", Inhomogeneity.tens2toVec(problem.EpsTau).ToString());

@@ -84,9 +84,9 @@ namespace FunMuMech
         [Serializable]
         public class EpsilonPartly
         {
-            internal FSharpList<Inhomogeneity.Inhomogeneity> ihs;
+            internal FSharpList<Inhomogeneity.FirstTypeInhomogeneity> ihs;
 
-            public EpsilonPartly(FSharpFunc<int, Inhomogeneity.Inhomogeneity> f)
+            public EpsilonPartly(FSharpFunc<int, Inhomogeneity.FirstTypeInhomogeneity> f)
             {
                 int count = f.Invoke(0).EshelbyShapeMatrixN.Length;
                 ihs = ListModule.Initialize(count, f);
@@ -112,7 +112,7 @@ namespace FunMuMech
                 return i == 0 && j == 0 ? 1.0 : 0.0;
             }
 
-            internal Tensor2 epsPert(Inhomogeneity.Inhomogeneity ih, Vector xg)
+            internal Tensor2 epsPert(Inhomogeneity.FirstTypeInhomogeneity ih, Vector xg)
             {
                 Tensor2 tau = ih.EpsTau;
                 Vector origin = Fun<int, double>(i => ih.Xc[i]);
@@ -131,7 +131,7 @@ namespace FunMuMech
 
             internal FSharpFunc<Vector, Tensor2> epsPert1stStage(int iIh)
             {
-                Inhomogeneity.Inhomogeneity ih = ihs[iIh];
+                Inhomogeneity.FirstTypeInhomogeneity ih = ihs[iIh];
                 // what we want to differentiate
                 return Fun<Vector, Tensor2>(xg => epsPert(ih, xg));
             }
@@ -145,7 +145,7 @@ namespace FunMuMech
 
             internal Tensor2 epsPert2ndStage(int iIh, Vector xg)
             {
-                Inhomogeneity.Inhomogeneity ih = ihs[iIh];
+                Inhomogeneity.FirstTypeInhomogeneity ih = ihs[iIh];
                 Vector origin = Fun<int, double>(i => ih.Xc[i]);
                 Vector lTransform = Fun<int, double>(i => Inhomogeneity.globalToLocalX(origin, xg, i));
 

@@ -286,7 +286,7 @@ namespace FunMuMech
         var num2 = Common.delta(j, n) * Common.delta(i, k) * (V(ListModule.OfArray(new[] { i })) - an2 * V(ListModule.OfArray(new[] { i, n }))) -
                   Common.delta(j, n) * x(i) * x(k) * (I(ListModule.OfArray(new[] { i, k })) - an2 * I(ListModule.OfArray(new[] { n, i, k })));
         var num3 = Common.delta(i, j) * Common.delta(n, k) * (V(ListModule.OfArray(new[] { i })) - an2 * V(ListModule.OfArray(new[] { i, n }))) -
-                  Common.delta(i, j) * x(n) * x(i) * (I(ListModule.OfArray(new[] { i, k })) - an2 * I(ListModule.OfArray(new[] { n, i, k })));
+                  Common.delta(i, j) * x(n) * x(k) * (I(ListModule.OfArray(new[] { i, k })) - an2 * I(ListModule.OfArray(new[] { n, i, k })));
         var num4 = (Common.delta(n, k) * x(i) * x(j) + Common.delta(i, k) * x(n) * x(j) + Common.delta(j, k) * x(n) * x(i)) *
                   (I(ListModule.OfArray(new[] { i, j })) - an2 * I(ListModule.OfArray(new[] { i, j, n })));
         var num5 = x(n) * x(i) * x(j) * (dI(ListModule.OfArray(new[] { i, j }), k) - an2 * dI(ListModule.OfArray(new[] { i, j, n }), k));

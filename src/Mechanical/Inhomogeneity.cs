@@ -142,6 +142,35 @@ namespace FunMuMech
             internal Matrix<double> sMat;
             internal Tensor2 eps_tau;
 
+            public FirstTypeInhomogeneity(FSharpList<double> axes, FSharpList<double> center, ElasticConst matrix, ElasticConst inhomogeneity, Tensor2 loading)
+            {
+                ai = axes;
+                xci = center;
+                mg = matrix;
+                mh = inhomogeneity;
+                eps_0 = loading;
+                c0 = getStiffnessTensor(mg.youngsModulus, mg.nu);
+                cMat0 = tens4toMat(c0);
+                c_star = getStiffnessTensor(mh.youngsModulus, mh.nu);
+                cMat_star = tens4toMat(c_star);
+                incl = new Analytical.Inclusion(mg.nu, Closure<int, double>(a), Closure<int, double>(i => 0.0));
+                s = incl.Dijkl;
+                sMat = tens4toMat(s);
+                // C_h : (eps_0 + S : eps_tau) = C_m : (eps_0 + S : eps_tau - eps_tau), so
+                // eps_tau = -[(C_h - C_m) : S + C_m]^-1 : (C_h - C_m) : eps_0
+                Tensor4 cDiff = Closure4((i, j, k, l) => FSharpFunc<int, int>.InvokeFast(c_star, i, j, k, l) - FSharpFunc<int, int>.InvokeFast(c0, i, j, k, l));
+                Tensor4 cSystem = Closure4((i, j, k, l) =>
+                    contract(cDiff, Closure2((m, n) => FSharpFunc<int, int>.InvokeFast(s, m, n, k, l)), i, j) + FSharpFunc<int, int>.InvokeFast(c0, i, j, k, l));
+                cMat = tens4toMat(cSystem);
+                Tensor4 cSystemInv = invertTens4(cSystem);
+                Tensor2 rhs = Closure2((i, j) => -contract(cDiff, eps_0, i, j));
+                Matrix<double> tau = DenseMatrix.Create(3, 3, (i, j) => contract(cSystemInv, rhs, i, j));
+                eps_tau = Closure2((i, j) => tau[i, j]);
+            }
+
+            /// Eshelby tensor in Voigt matrix form
+            public double[,] EshelbyShapeMatrixN => sMat.ToArray();
+
             public Tensor2 EpsTau => eps_tau;
 
             public FSharpFunc<Tensor1, Tensor2> EpsStar_l

@@ -107,7 +107,7 @@ namespace FunMuMech
                 get { return Fun<int, FSharpFunc<Vector, Tensor2>>(iIh => Fun<Vector, Tensor2>(xg => epsPert2ndStage(iIh, xg))); }
             }
 
-            internal double eps_0(int i, int j)
+            internal static double eps_0(int i, int j)
             {
                 return i == 0 && j == 0 ? 1.0 : 0.0;
             }

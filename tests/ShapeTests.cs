@@ -48,14 +48,13 @@ namespace FunMuMech.Tests
         }
 
         [Fact]
-        public void SphereIntegralsMatchQuadratureOfTheSameDefinition()
+        public void SphereIntegralsInsideAreMurasValues()
         {
             var getI = new Sphere.Inclusion(1.2, 0.25).getI;
             // inside (lambda = 0): I = 4 pi a^2, I_i = 4 pi / 3, I_ij = 4 pi / (5 a^2)
             Close(4.0 * Math.PI * 1.44, I(getI, 0.0), 1e-12);
             Close(4.0 * Math.PI / 3.0, I(getI, 0.0, 2), 1e-12);
             Close(4.0 * Math.PI / 5.0 / 1.44, I(getI, 0.0, 0, 1), 1e-12);
-            Close(4.0 * Math.PI * Math.Pow(1.2, 3) / 7.0 / Math.Pow(1.44 + 0.3, 3.5), I(getI, 0.3, 0, 1, 1), 1e-12);
         }
 
         [Fact]

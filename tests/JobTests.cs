@@ -109,14 +109,16 @@ namespace FunMuMech.Tests
         }
 
         [Fact]
-        public void Create2DdataWritesFiniteFieldZeroInside()
+        public void Create2DdataWritesFiniteFieldLinearInside()
         {
             var (code, _, folder) = Run("create2Ddata");
             Assert.Equal(0, code);
             var rows = Rows(folder, "Data2D.txt");
             Assert.Equal(51 * 51, rows.Length);
             Assert.All(rows, r => Assert.True(double.IsFinite(r[2])));
-            Assert.All(rows.Where(r => r[0] * r[0] + r[1] * r[1] < 1.0), r => Assert.Equal(0.0, r[2]));
+            // inside, D_00000 = D_000000 x_0, with the slope of the numerical D at (0.5, 0, 0)
+            double slope = new Sphere.Inclusion(1.0, 0.5).getD.Invoke(List(0, 0, 0, 0, 0)).Invoke(List(0.5, 0.0, 0.0)) / 0.5;
+            Assert.All(rows.Where(r => r[0] * r[0] + r[1] * r[1] < 1.0), r => Close(slope * r[0], r[2], 1e-5));
             Assert.Contains(rows, r => r[2] != 0.0);
         }
 
@@ -157,8 +159,11 @@ namespace FunMuMech.Tests
             }
             Assert.All(Rows(folder, "DataFstStage_0").Where(r => Math.Abs(r[0] - 100.0) < 1.2), r => Assert.Equal(-0.649708, r[1], 6));
             Assert.All(Rows(folder, "DataFstStage_1").Where(r => Math.Abs(r[0] - 103.0) < 1.2), r => Assert.Equal(-0.649708, r[1], 6));
-            // inside, D_ijklq is taken at the centre, where it vanishes: the second stage is constant there too
-            Assert.Single(Rows(folder, "DataSndStage_0").Where(r => Math.Abs(r[0] - 100.0) < 1.2).Select(r => r[1]).Distinct());
+            // inside, D_ijklq is linear in x, and so is the second stage
+            var inside = Rows(folder, "DataSndStage_0").Where(r => Math.Abs(r[0] - 100.0) < 1.2).ToArray();
+            double slope = (inside[^1][1] - inside[0][1]) / (inside[^1][0] - inside[0][0]);
+            Assert.NotEqual(0.0, slope, 3);
+            Assert.All(inside, r => Close(inside[0][1] + slope * (r[0] - inside[0][0]), r[1], 1e-6));
 
             // a and bi: the first-stage field of inhomogeneity 1 at the centre of inhomogeneity 0 and its gradient
             double a = Number(Regex.Match(output, @"a = (\S+)").Groups[1].Value);

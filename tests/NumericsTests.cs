@@ -31,6 +31,15 @@ namespace FunMuMech.Tests
         }
 
         [Fact]
+        public void BinomialCoefficientsStayExactPastTwelve()
+        {
+            // 13! overflows int
+            Assert.Equal(78, Common.binomialCoefficient(13, 2));
+            Assert.Equal(1716, Common.binomialCoefficient(13, 6));
+            Assert.Throws<OverflowException>(() => Common.factorial(13));
+        }
+
+        [Fact]
         public void MixedPartialDerivativesOfAKnownFunction()
         {
             // f = x0^2 x1 exp(x2): f_,0 = 2 x0 x1 exp(x2), f_,012 = 2 x0 exp(x2), f_,001 = 2 exp(x2)

@@ -70,8 +70,9 @@ namespace FunMuMech.Tests
                 Close(s, analytical.D.Invoke(idx), 1e-12);
                 Close(s, sphere.getD.Invoke(idx).Invoke(point), 1e-5);
             }
-            // D_ijklq inside: evaluated at the centre, where it vanishes
-            Assert.Equal(0.0, analytical.D.Invoke(List(0, 0, 0, 0, 0)));
+            // D_ijklq inside is linear in x, zero only at the centre
+            foreach (var idx in new[] { List(0, 0, 0, 0, 0), List(0, 1, 0, 1, 2) })
+                Close(sphere.getD.Invoke(idx).Invoke(point), analytical.D.Invoke(idx), 1e-5);
         }
     }
 }

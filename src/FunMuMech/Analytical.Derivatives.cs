@@ -78,9 +78,11 @@ namespace FunMuMech
       private double W(int n, int p) =>
         V(ListModule.OfArray(new[] { p })) - a.Invoke(n) * a.Invoke(n) * V(ListModule.OfArray(new[] { p, n }));
 
-      // Inside, x(i) = 0: the centre, where D_ijklq vanishes.
+      // Inside, D_ijklq is linear in x: zero at the centre, else its gradient there (getDijklqs_x0) times x.
       internal double getDijklq(int i, int j, int k, int l, int q) =>
-        isInterior ? 0.0 : getDijklq_ex(i, j, k, l, q);
+        isCenterPoint ? 0.0 : isInterior
+          ? Enumerable.Range(0, 3).Sum(m => new Inclusion(nu, a, FuncConvert.FromFunc((int _) => 0.0)).getDijklqs_x0(i, j, k, l, q, m) * x_in.Invoke(m))
+          : getDijklq_ex(i, j, k, l, q);
     }
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Microsoft.FSharp.Core;
 
@@ -22,7 +23,8 @@ namespace FunMuMech
 		public static int binomialCoefficient(int n, int k)
 		{
 			if (n < k) throw new ArgumentException("Parameter n must be greater then k.", "n, k");
-			return factorial(n) / factorial(k) / factorial(n - k);
+			// C(n - k + i, i) = C(n - k + i - 1, i - 1) (n - k + i) / i stays exact; n! overflows int from 13! on.
+			return Enumerable.Range(1, k).Aggregate(1, (c, i) => c * (n - k + i) / i);
 		}
 
 		[Serializable]
@@ -37,7 +39,7 @@ namespace FunMuMech
 				while (true)
 				{
 					if (n <= 1) break;
-					var num = acc * n;
+					var num = checked(acc * n);
 					n--;
 					acc = num;
 				}

@@ -79,10 +79,13 @@ namespace FunMuMech
         V(ListModule.OfArray(new[] { p })) - a.Invoke(n) * a.Invoke(n) * V(ListModule.OfArray(new[] { p, n }));
 
       // Inside, D_ijklq is linear in x: zero at the centre, else its gradient there (getDijklqs_x0) times x.
-      internal double getDijklq(int i, int j, int k, int l, int q) =>
-        isCenterPoint ? 0.0 : isInterior
-          ? Enumerable.Range(0, 3).Sum(m => new Inclusion(nu, a, FuncConvert.FromFunc((int _) => 0.0)).getDijklqs_x0(i, j, k, l, q, m) * x_in.Invoke(m))
-          : getDijklq_ex(i, j, k, l, q);
+      internal double getDijklq(int i, int j, int k, int l, int q)
+      {
+        if (isCenterPoint) return 0.0;
+        if (!isInterior) return getDijklq_ex(i, j, k, l, q);
+        var centre = new Inclusion(nu, a, FuncConvert.FromFunc((int _) => 0.0));
+        return Enumerable.Range(0, 3).Sum(m => centre.getDijklqs_x0(i, j, k, l, q, m) * x_in.Invoke(m));
+      }
     }
   }
 }

@@ -7,17 +7,16 @@ namespace FunMuMech
 {
 	public static class Common
 	{
-		public static double delta<a>(a i, a j)
+		public static double delta<T>(T i, T j)
 		{
-			if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<a>(i, j)) return 1.0;
+			if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(i, j)) return 1.0;
 			return 0.0;
 		}
 
 		public static int factorial(int n)
 		{
 			if (n < 0) throw new ArgumentException("Argument of factorial must be non-negative.", "n");
-			FSharpFunc<int, FSharpFunc<int, int>> fSharpFunc = new FactorialLoop();
-			return FSharpFunc<int, int>.InvokeFast<int>(fSharpFunc, 1, n);
+			return FSharpFunc<int, int>.InvokeFast(new FactorialLoop(), 1, n);
 		}
 
 		public static int binomialCoefficient(int n, int k)
@@ -39,9 +38,8 @@ namespace FunMuMech
 				while (true)
 				{
 					if (n <= 1) break;
-					var num = checked(acc * n);
+					acc = checked(acc * n);
 					n--;
-					acc = num;
 				}
 				return acc;
 			}

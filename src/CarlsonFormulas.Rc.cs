@@ -15,9 +15,7 @@ namespace FunMuMech
 
             if (x < 0.0 || y == 0.0)
             {
-                string paraname = "x or y";
-                string msg = "Invalid arguments in Rc";
-                throw new ArgumentException(msg, paraname);
+                throw new ArgumentException("Invalid arguments in Rc", "x or y");
             }
 
             double xt = y > 0.0 ? x : x - y;

@@ -25,13 +25,11 @@ namespace FunMuMech
             if (min(min(x, y), z) < 0.0 ||
                 min(min(x + y, x + z), y + z) < LoLimit|| max(max(x, y), z) > UpLimit)
             {
-                string paraname = "x, y or z";
-                string msg = "Invalid arguments in Rf";
-                throw (new ArgumentException(msg, paraname));
+                throw new ArgumentException("Invalid arguments in Rf", "x, y or z");
             }
 
             double s;
-            double xt, yt, zt;
+            double sqrtx, sqrty, sqrtz;
             double mu = 0.0;
             double e2, e3;
             double result;
@@ -41,10 +39,10 @@ namespace FunMuMech
 
             while (max(max(abs(tupX.Item1), abs(tupX.Item2)), abs(tupX.Item3)) > err_tol)
             {
-                yt = sqrt(tupZ.Item1);
-                zt = sqrt(tupZ.Item2);
-                xt = sqrt(tupZ.Item3);
-                s = yt * (zt + xt) + zt * xt;
+                sqrtx = sqrt(tupZ.Item1);
+                sqrty = sqrt(tupZ.Item2);
+                sqrtz = sqrt(tupZ.Item3);
+                s = sqrtx * (sqrty + sqrtz) + sqrty * sqrtz;
 
                 tupZ = new Tuple<double, double, double>(0.25 * (tupZ.Item1 + s),
                                             0.25 * (tupZ.Item2 + s),
@@ -89,9 +87,7 @@ namespace FunMuMech
             if (min(min(x, y), z) < 0.0 ||
                 min(min(x + y, x + z), min(y + z, abs(p))) < LoLimit || max(max(x, y), max(z, abs(p))) > UpLimit)
             {
-                string paraname = "x, y, z or p";
-                string msg = "invalid arguments in rj";
-                throw new ArgumentException(msg, paraname);
+                throw new ArgumentException("invalid arguments in rj", "x, y, z or p");
             }
 
             double a = 0.0;
@@ -99,7 +95,7 @@ namespace FunMuMech
             double alfa;
             double beta;
             double sigma = 0.0;
-            double rcval;
+            double result;
             double e2, e3;
             double ea, eb, ec;
             double lambda;
@@ -157,7 +153,7 @@ namespace FunMuMech
             e2 = ea - 3.0 * ec;
             e3 = eb + 2.0 * pn * (ea - ec);
 
-            rcval = 3.0 * sum + fac * (1.0 + e2 * (-c_3d14 + c_0d75c_3d22 * e2 - c_1d5_3d26 * e3)
+            result = 3.0 * sum + fac * (1.0 + e2 * (-c_3d14 + c_0d75c_3d22 * e2 - c_1d5_3d26 * e3)
                                            + eb * (c_0d5_1d3 + pn * (-c_3d22_c_3d22 + pn * c_3d26))
                                            + pn * ea * (c_1d3 - pn * c_3d22)
                                            - c_1d3 * pn * ec) / (sigma * sqrt(sigma));
@@ -165,10 +161,10 @@ namespace FunMuMech
             if (p <= 0.0)
             {
                 // definition of rj containing rc, rf
-                rcval = a * (b * rcval + 3.0 * (rcx - Rf(xt, yt, zt)));
+                result = a * (b * result + 3.0 * (rcx - Rf(xt, yt, zt)));
             }
 
-            return rcval;
+            return result;
         }
     }
 }

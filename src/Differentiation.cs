@@ -32,9 +32,7 @@ namespace FunMuMech
         {
             if (Exists(FuncConvert.FromFunc((int i) => i < 0 || i > 2), idx))
             {
-                string paramName = "idx";
-                string msg = "Some index is out of range.";
-                throw new ArgumentException(msg, paramName);
+                throw new ArgumentException("Some index is out of range.", "idx");
             }
 
             return Map(FuncConvert.FromFunc((int i) => new Tuple<int, int>(i, Length(Filter(FuncConvert.FromFunc((int x) => (x == i)), idx)))),

@@ -19,8 +19,7 @@ namespace FunMuMech
             {
                 get
                 {
-                    Ellipsoid.Inclusion _this = this;
-                    return new Ellipsoid.IsInteriorFunc(_this);
+                    return new Ellipsoid.IsInteriorFunc(this);
                 }
             }
 
@@ -28,8 +27,7 @@ namespace FunMuMech
             {
                 get
                 {
-                    Ellipsoid.Inclusion _this = this;
-                    return new Ellipsoid.GetLambdaFunc(_this);
+                    return new Ellipsoid.GetLambdaFunc(this);
                 }
             }
 
@@ -37,8 +35,7 @@ namespace FunMuMech
             {
                 get
                 {
-                    Ellipsoid.Inclusion _this = this;
-                    return new Ellipsoid.GetIFunc(_this);
+                    return new Ellipsoid.GetIFunc(this);
                 }
             }
 
@@ -46,18 +43,10 @@ namespace FunMuMech
             {
                 get
                 {
-                    FSharpList<double> a = this.a;
-                    double nu = this.nu;
-                    FSharpFunc<FSharpList<double>,bool> interior;
-                    Ellipsoid.Inclusion _this1 = this;
-                    interior = new Ellipsoid.InteriorFunc(_this1);
-                    FSharpFunc<FSharpList<double>,double> lambda;
-                    Ellipsoid.Inclusion _this2 = this;
-                    lambda = new Ellipsoid.LambdaFunc(_this2);
-                    FSharpFunc<FSharpList<int>,FSharpFunc<double,double>> I;
-                    Ellipsoid.Inclusion _this3 = this;
-                    I = new Ellipsoid.IFunc(_this3);
-                    return new Ellipsoid.DTensorFunc(a, nu, interior, lambda, I);
+                    FSharpFunc<FSharpList<double>,bool> interior = new Ellipsoid.InteriorFunc(this);
+                    FSharpFunc<FSharpList<double>,double> lambda = new Ellipsoid.LambdaFunc(this);
+                    FSharpFunc<FSharpList<int>,FSharpFunc<double,double>> I = new Ellipsoid.IFunc(this);
+                    return new Ellipsoid.DTensorFunc(this.a, this.nu, interior, lambda, I);
                 }
             }
 
@@ -67,8 +56,7 @@ namespace FunMuMech
                 {
                     Operators.FailWith<Unit>("Point does not have three coorinates.");
                 }
-                FSharpFunc<FSharpList<double>,double> _arg1 = new Ellipsoid.LambdaImpl(this);
-                return _arg1.Invoke(x);
+                return new Ellipsoid.LambdaImpl(this).Invoke(x);
             }
 
         }
@@ -255,33 +243,32 @@ namespace FunMuMech
 
             public override double Invoke(FSharpList<double> x)
             {
-                FSharpFunc<double,double> _arg1 = new Ellipsoid.Square();
-                FSharpFunc<Tuple<double,double>,double> _arg2 = new Ellipsoid.Power();
-                double PI = 3.141592653589793;
-                double r = _arg1.Invoke(x[0]);
-                double s = _arg1.Invoke(x[1]);
-                double t = _arg1.Invoke(x[2]);
-                double r_ = _arg1.Invoke(this.@this.a[0]);
-                double s_ = _arg1.Invoke(this.@this.a[1]);
-                double t_ = _arg1.Invoke(this.@this.a[2]);
+                FSharpFunc<double,double> square = new Ellipsoid.Square();
+                FSharpFunc<Tuple<double,double>,double> power = new Ellipsoid.Power();
+                double r = square.Invoke(x[0]);
+                double s = square.Invoke(x[1]);
+                double t = square.Invoke(x[2]);
+                double r_ = square.Invoke(this.@this.a[0]);
+                double s_ = square.Invoke(this.@this.a[1]);
+                double t_ = square.Invoke(this.@this.a[2]);
                 double A = 1d;
                 double B = r_ + s_ + t_ - r - s - t;
                 double C = r_ * s_ + r_ * t_ + s_ * t_ - r * s_ - r * t_ - s * r_ - s * t_ - t * r_ - t * s_;
                 double D = r_ * s_ * t_ - r * s_ * t_ - s * r_ * t_ - t * r_ * s_;
-                double delta = 18d * A * B * C * D - 4d * _arg2.Invoke(new Tuple<double,double>(B, 3d)) * D + _arg1.Invoke(B) * _arg1.Invoke(C) - 4d * A * _arg2.Invoke(new Tuple<double,double>(C, 3d)) - 27d * _arg1.Invoke(A) * _arg1.Invoke(D);
+                double delta = 18d * A * B * C * D - 4d * power.Invoke(new Tuple<double,double>(B, 3d)) * D + square.Invoke(B) * square.Invoke(C) - 4d * A * power.Invoke(new Tuple<double,double>(C, 3d)) - 27d * square.Invoke(A) * square.Invoke(D);
                 if (delta <= 0d)
                 {
                     Operators.FailWith<Unit>("Negative or zero discriminant in lambda() for ellipsoid.");
                 }
-                double p = (3d * A * C - _arg1.Invoke(B)) / 3d / _arg1.Invoke(A);
-                double q = (2d * _arg2.Invoke(new Tuple<double,double>(B, 3d)) - 9d * A * B * C + 27d * _arg1.Invoke(A) * D) / 27d / _arg2.Invoke(new Tuple<double,double>(A, 3d));
+                double p = (3d * A * C - square.Invoke(B)) / 3d / square.Invoke(A);
+                double q = (2d * power.Invoke(new Tuple<double,double>(B, 3d)) - 9d * A * B * C + 27d * square.Invoke(A) * D) / 27d / power.Invoke(new Tuple<double,double>(A, 3d));
                 if (p > 0d)
                 {
                     Operators.FailWith<Unit>("Coeficient pp has to be positive in lambda() for ellipsoid.");
                 }
-                double an = 2d * Math.Sqrt(-p / 3d) * Math.Cos(1d / 3d * Math.Acos(3d * q / 2d / p * Math.Sqrt(-3d / p)) - 0d * 2d * PI / 3d);
-                double bn = 2d * Math.Sqrt(-p / 3d) * Math.Cos(1d / 3d * Math.Acos(3d * q / 2d / p * Math.Sqrt(-3d / p)) - 1d * 2d * PI / 3d);
-                double cn = 2d * Math.Sqrt(-p / 3d) * Math.Cos(1d / 3d * Math.Acos(3d * q / 2d / p * Math.Sqrt(-3d / p)) - 2d * 2d * PI / 3d);
+                double an = 2d * Math.Sqrt(-p / 3d) * Math.Cos(1d / 3d * Math.Acos(3d * q / 2d / p * Math.Sqrt(-3d / p)) - 0d * 2d * Math.PI / 3d);
+                double bn = 2d * Math.Sqrt(-p / 3d) * Math.Cos(1d / 3d * Math.Acos(3d * q / 2d / p * Math.Sqrt(-3d / p)) - 1d * 2d * Math.PI / 3d);
+                double cn = 2d * Math.Sqrt(-p / 3d) * Math.Cos(1d / 3d * Math.Acos(3d * q / 2d / p * Math.Sqrt(-3d / p)) - 2d * 2d * Math.PI / 3d);
                 double l1 = an - B / 3d;
                 double l2 = bn - B / 3d;
                 double l3 = cn - B / 3d;
@@ -333,8 +320,7 @@ namespace FunMuMech
 
             public override FSharpList<int> Invoke(int i)
             {
-                int i_1 = i;
-                return ListModule.Filter<int>(new Ellipsoid.NotEqual(i_1), SeqModule.ToList<int>(Operators.CreateSequence<int>(Operators.OperatorIntrinsics.RangeInt32(0, 1, 2))));
+                return ListModule.Filter<int>(new Ellipsoid.NotEqual(i), SeqModule.ToList<int>(Operators.CreateSequence<int>(Operators.OperatorIntrinsics.RangeInt32(0, 1, 2))));
             }
 
         }
@@ -365,8 +351,7 @@ namespace FunMuMech
 
             public override FSharpList<FSharpList<int>> Invoke(int i)
             {
-                FSharpFunc<int,FSharpList<int>> _arg3 = new Ellipsoid.OtherIndices();
-                return ListModule.Map<int,FSharpList<int>>(new Ellipsoid.PairIndex(i), _arg3.Invoke(i));
+                return ListModule.Map<int,FSharpList<int>>(new Ellipsoid.PairIndex(i), new Ellipsoid.OtherIndices().Invoke(i));
             }
 
         }
@@ -411,8 +396,7 @@ namespace FunMuMech
 
             public override FSharpList<int> Invoke(int i)
             {
-                int i_1 = i;
-                return ListModule.Filter<int>(new Ellipsoid.NotEqualB(i_1), SeqModule.ToList<int>(Operators.CreateSequence<int>(Operators.OperatorIntrinsics.RangeInt32(0, 1, 2))));
+                return ListModule.Filter<int>(new Ellipsoid.NotEqualB(i), SeqModule.ToList<int>(Operators.CreateSequence<int>(Operators.OperatorIntrinsics.RangeInt32(0, 1, 2))));
             }
 
         }
@@ -443,8 +427,7 @@ namespace FunMuMech
 
             public override FSharpList<FSharpList<int>> Invoke(int i)
             {
-                FSharpFunc<int,FSharpList<int>> _arg3 = new Ellipsoid.OtherIndicesB();
-                return ListModule.Map<int,FSharpList<int>>(new Ellipsoid.TripleIndex(i), _arg3.Invoke(i));
+                return ListModule.Map<int,FSharpList<int>>(new Ellipsoid.TripleIndex(i), new Ellipsoid.OtherIndicesB().Invoke(i));
             }
 
         }

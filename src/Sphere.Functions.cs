@@ -18,8 +18,7 @@ namespace FunMuMech
             {
                 get
                 {
-                    Sphere.Inclusion _this = this;
-                    return new Sphere.IsInteriorFunc(_this);
+                    return new Sphere.IsInteriorFunc(this);
                 }
             }
 
@@ -27,8 +26,7 @@ namespace FunMuMech
             {
                 get
                 {
-                    Sphere.Inclusion _this = this;
-                    return new Sphere.GetLambdaFunc(_this);
+                    return new Sphere.GetLambdaFunc(this);
                 }
             }
 
@@ -36,8 +34,7 @@ namespace FunMuMech
             {
                 get
                 {
-                    Sphere.Inclusion _this = this;
-                    return new Sphere.GetIFunc(_this);
+                    return new Sphere.GetIFunc(this);
                 }
             }
 

@@ -15,8 +15,7 @@ namespace FunMuMech
 
             internal double lambda(FSharpList<double> x)
             {
-                FSharpFunc<FSharpList<double>,double> _arg1 = new Sphere.LambdaImpl(this);
-                return _arg1.Invoke(x);
+                return new Sphere.LambdaImpl(this).Invoke(x);
             }
 
         }

@@ -165,7 +165,6 @@ namespace FunMuMech
               var x1 = System.Math.Pow(point[0], 2);
               var x2 = System.Math.Pow(point[1], 2);
               var x3 = System.Math.Pow(point[2], 2);
-              var rho = System.Math.PI;
               var a1 = System.Math.Pow(a[0], 2);
               var a2 = System.Math.Pow(a[1], 2);
               var a3 = System.Math.Pow(a[2], 2);
@@ -181,9 +180,9 @@ namespace FunMuMech
               var qq = (2 * System.Math.Pow(b, 3) - 9 * coef * b * c + 27 * (coef * coef) * d) / 27 / System.Math.Pow(coef, 3);
               if (pp > 0)
                 Operators.FailWith<Unit>("Coeficient pp has to be positive in lambda() for ellipsoid.");
-              var root1 = 2 * System.Math.Sqrt(-pp / 3) * System.Math.Cos(1.0 / 3.0 * System.Math.Acos(3 * qq / 2 / pp * System.Math.Sqrt(-3 / pp)) - 0 * 2 * rho / 3);
-              var root2 = 2 * System.Math.Sqrt(-pp / 3) * System.Math.Cos(1.0 / 3.0 * System.Math.Acos(3 * qq / 2 / pp * System.Math.Sqrt(-3 / pp)) - 1 * 2 * rho / 3);
-              var root3 = 2 * System.Math.Sqrt(-pp / 3) * System.Math.Cos(1.0 / 3.0 * System.Math.Acos(3 * qq / 2 / pp * System.Math.Sqrt(-3 / pp)) - 2 * 2 * rho / 3);
+              var root1 = 2 * System.Math.Sqrt(-pp / 3) * System.Math.Cos(1.0 / 3.0 * System.Math.Acos(3 * qq / 2 / pp * System.Math.Sqrt(-3 / pp)) - 0 * 2 * System.Math.PI / 3);
+              var root2 = 2 * System.Math.Sqrt(-pp / 3) * System.Math.Cos(1.0 / 3.0 * System.Math.Acos(3 * qq / 2 / pp * System.Math.Sqrt(-3 / pp)) - 1 * 2 * System.Math.PI / 3);
+              var root3 = 2 * System.Math.Sqrt(-pp / 3) * System.Math.Cos(1.0 / 3.0 * System.Math.Acos(3 * qq / 2 / pp * System.Math.Sqrt(-3 / pp)) - 2 * 2 * System.Math.PI / 3);
               var l1 = root1 - b / 3;
               var l2 = root2 - b / 3;
               var l3 = root3 - b / 3;
@@ -203,11 +202,11 @@ namespace FunMuMech
         return getLambdaE(aa, xx);
       }
 
-      internal double b(int i) => System.Convert.ToDouble(a.Invoke(i)) * System.Convert.ToDouble(a.Invoke(i)) + lambda;
+      internal double b(int i) => a.Invoke(i) * a.Invoke(i) + lambda;
 
       internal double dLambda(int i) => 2.0 * x(i) / b(i) / S;
 
-      internal double db<T>(T i, int j) => dLambda(j);
+      internal double db(int i, int j) => dLambda(j);
 
       internal double d2Lambda(int k, int l) =>
         2.0 * (Common.delta(k, l) / b(k)

@@ -111,9 +111,8 @@ namespace FunMuMech
             double lambda = E * nu / (1.0 + nu) / (1.0 - 2.0 * nu);
             double mu = E / 2.0 / (1.0 + nu);
             Func<int, int, double> d = (p, q) => FSharpFunc<int, int>.InvokeFast(deltaF, p, q);
-            Tensor4 t4trans = Closure4((i, j, k, l) =>
+            return Closure4((i, j, k, l) =>
                 lambda * d(i, j) * d(k, l) + mu * (d(i, k) * d(j, l) + d(i, l) * d(j, k)));
-            return t4trans;
         }
 
         private static FSharpFunc<T, TResult> Closure<T, TResult>(Func<T, TResult> f)
@@ -182,14 +181,14 @@ namespace FunMuMech
             public Tensor2 EpsStar_g(Tensor1 x)
             {
                 Tensor1 origin = Closure<int, double>(xc);
-                Tensor1 xgToXl = Closure<int, double>(i => globalToLocalX<int>(origin, x, i));
+                Tensor1 xgToXl = Closure<int, double>(i => globalToLocalX(origin, x, i));
                 return getEpsStar(xgToXl);
             }
 
             public Tensor2 EpsFin_g(Tensor1 x)
             {
                 Tensor1 origin = Closure<int, double>(xc);
-                Tensor1 xgToXl = Closure<int, double>(i => globalToLocalX<int>(origin, x, i));
+                Tensor1 xgToXl = Closure<int, double>(i => globalToLocalX(origin, x, i));
                 return Closure2((i, j) => getEpsFin(xgToXl, i, j));
             }
 
@@ -230,9 +229,7 @@ namespace FunMuMech
                 double nu = mg.nu;
                 var incl_ = new Analytical.Inclusion(nu, Closure<int, double>(a), x);
                 Tensor4 dijkl = incl_.Dijkl;
-                Tensor2 epsTau = eps_tau;
-                Tensor2 eshelby = Closure2((i, j) => contract(dijkl, epsTau, i, j));
-                return eshelby;
+                return Closure2((i, j) => contract(dijkl, eps_tau, i, j));
             }
 
             internal double getEpsFin(Tensor1 x, int i, int j)

@@ -117,11 +117,11 @@ namespace FunMuMech
                 Tensor2 tau = ih.EpsTau;
                 Vector origin = Fun<int, double>(i => ih.Xc[i]);
                 Vector lTransform = Fun<int, double>(i => Inhomogeneity.globalToLocalX(origin, xg, i));
-                Vector lOrigin = Fun<int, double>(i => ih.A[i]);
+                Vector axes = Fun<int, double>(i => ih.A[i]);
 
-                Tensor4 Akl = new Analytical.Inclusion(ih.matrixMat.nu, lOrigin, lTransform).Dijkl;
+                Tensor4 Dijkl = new Analytical.Inclusion(ih.matrixMat.nu, axes, lTransform).Dijkl;
 
-                return Fun2((i, j) => Inhomogeneity.contract(Akl, tau, i, j));
+                return Fun2((i, j) => Inhomogeneity.contract(Dijkl, tau, i, j));
             }
 
             internal int other(int i)

@@ -237,21 +237,21 @@ namespace FunMuMech
             {
                 if (idx.TailOrNull != null && idx.TailOrNull.TailOrNull != null && idx.TailOrNull.TailOrNull.TailOrNull != null && idx.TailOrNull.TailOrNull.TailOrNull.TailOrNull != null)
                 {
-                    int m = idx.HeadOrDefault;
-                    int l = idx.TailOrNull.HeadOrDefault;
+                    int i = idx.HeadOrDefault;
+                    int j = idx.TailOrNull.HeadOrDefault;
                     int k = idx.TailOrNull.TailOrNull.HeadOrDefault;
-                    int j = idx.TailOrNull.TailOrNull.TailOrNull.HeadOrDefault;
+                    int l = idx.TailOrNull.TailOrNull.TailOrNull.HeadOrDefault;
                     FSharpList<int> rest = idx.TailOrNull.TailOrNull.TailOrNull.TailOrNull;
                     FSharpFunc<FSharpList<double>, double> phiRest = phi.Invoke(rest);
 
-                    double n = Differentiation.diffn(ListOf(j, m, l), psi.Invoke(rest).Invoke(k), x)
-                        - 2.0 * nu * Common.delta(k, j) * Differentiation.diffn(ListOf(m, l), phiRest, x)
+                    double num = Differentiation.diffn(ListOf(l, i, j), psi.Invoke(rest).Invoke(k), x)
+                        - 2.0 * nu * Common.delta(k, l) * Differentiation.diffn(ListOf(i, j), phiRest, x)
                         - (1 - nu) * (
-                            Differentiation.diffn(ListOf(k, l), phiRest, x) * Common.delta(m, j)
-                            + Differentiation.diffn(ListOf(k, m), phiRest, x) * Common.delta(l, j)
-                            + Differentiation.diffn(ListOf(j, l), phiRest, x) * Common.delta(m, k)
-                            + Differentiation.diffn(ListOf(j, m), phiRest, x) * Common.delta(l, k));
-                    return n / 8.0 / Math.PI / (1 - nu);
+                            Differentiation.diffn(ListOf(k, j), phiRest, x) * Common.delta(i, l)
+                            + Differentiation.diffn(ListOf(k, i), phiRest, x) * Common.delta(j, l)
+                            + Differentiation.diffn(ListOf(l, j), phiRest, x) * Common.delta(i, k)
+                            + Differentiation.diffn(ListOf(l, i), phiRest, x) * Common.delta(j, k));
+                    return num / 8.0 / Math.PI / (1 - nu);
                 }
                 else
                     return Operators.FailWith<double>("Unsuported number if indexes in function D.");
